@@ -84,7 +84,7 @@ namespace AlsaLio.Gecko.Domain.Models.Enums
             Imperial = 1,
 
             [Description("Percentage")]
-            Percentage = 1
+            Percentage = 2
         }
     }
 }

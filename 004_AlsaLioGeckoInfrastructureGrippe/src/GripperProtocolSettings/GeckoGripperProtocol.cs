@@ -24,7 +24,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.GripperProtocolSettings
         public int ErrorDigital { get; set; }
         public int ErrorAnalog { get; set; }
         public double PreloadForce { get; set; }
-        public double PreloaForceDeriv { get; set; }
+        public double PreloadForceDeriv { get; set; }
         public int GripperActionComplete { get; set; }
         public double UltrasonicRangeSensor { get; set; }
         public int OutFormatFlag { get; set; }

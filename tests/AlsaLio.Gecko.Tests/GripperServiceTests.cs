@@ -173,7 +173,7 @@ namespace AlsaLio.Gecko.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            string closedPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            string closedPort = Port(listener);
             listener.Stop();
 
             GripperResponseModel response = await _service.ConnectToGripper(Address, closedPort, "CONNECT");

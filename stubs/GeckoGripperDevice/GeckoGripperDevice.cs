@@ -120,10 +120,11 @@ namespace AlsaLio.Gecko.Stubs
                     byte[] buffer = new byte[2048];
                     string request = Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)).Trim();
                     Console.WriteLine("received: " + request);
+                    string[] fields = request.Split(',');
 
-                    if (Headers.Contains(request.Split(',')[0]))
+                    if (Headers.Contains(fields[0]))
                     {
-                        AnswerProtocolLine(client, stream, request);
+                        AnswerProtocolLine(client, stream, request, fields);
                     }
                     else if (request == "LOAD_ERROR_LOGS")
                     {
@@ -137,10 +138,9 @@ namespace AlsaLio.Gecko.Stubs
                         }
                         Write(stream, "Error logs cleared.");
                     }
-                    else if (request.StartsWith("SET_IP,") && request.Split(',').Length == 4)
+                    else if (fields[0] == "SET_IP" && fields.Length == 4)
                     {
-                        string[] values = request.Split(',');
-                        Write(stream, $"IP settings taken: address {values[1]}, mask {values[2]}, gateway {values[3]}");
+                        Write(stream, $"IP settings taken: address {fields[1]}, mask {fields[2]}, gateway {fields[3]}");
                     }
                     else if (request == "CONNECT")
                     {
@@ -162,9 +162,8 @@ namespace AlsaLio.Gecko.Stubs
         /// Checks and stores a protocol line, then answers one $OUT line, or one about every
         /// 100 ms while ContinuousPackets is 1 and no line with ContinuousPackets 0 has come.
         /// </summary>
-        private void AnswerProtocolLine(TcpClient client, NetworkStream stream, string request)
+        private void AnswerProtocolLine(TcpClient client, NetworkStream stream, string request, string[] fields)
         {
-            string[] fields = request.Split(',');
             if (fields.Length != FieldCount)
             {
                 AnswerError(stream, $"Wrong field count {fields.Length}: {request}");

@@ -156,6 +156,22 @@ namespace AlsaLio.Gecko.Tests
         }
 
         [Fact]
+        public async Task AsyncClientDispose_WhileStreaming_ClosesTheStream()
+        {
+            const string Fields = "-1,0,1,1,0,10,50,-1,-1,-1,-1,-1,-1,-1,-1,-1,-1,-1,-1,0,-1,-1";
+            var chunks = new BlockingCollection<string>();
+            IAsyncClient client = ContainerManager.Resolve<IAsyncClient>();
+            client.PlottingDataReceiveAction = chunks.Add;
+            Task<bool> start = client.StartPlottingData(Address, _port, $"$IN,{Fields},{Crc8.Compute(Fields.Replace(",", string.Empty))},#");
+            Assert.True(chunks.TryTake(out string chunk, 5000));
+
+            client.Dispose();
+
+            Assert.StartsWith("$OUT", chunk);
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(5000, TestContext.Current.CancellationToken)));
+        }
+
+        [Fact]
         public void ClientSocketSend_GetsTheDeviceReply()
         {
             using (IClientSocket socket = ContainerManager.Resolve<IClientSocket>())
@@ -171,15 +187,54 @@ namespace AlsaLio.Gecko.Tests
         [Fact]
         public async Task ConnectToGripper_ClosedPort_IsNotConnected()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string closedPort = Port(listener);
-            listener.Stop();
-
-            GripperResponseModel response = await _service.ConnectToGripper(Address, closedPort, "CONNECT");
+            GripperResponseModel response = await _service.ConnectToGripper(Address, ClosedPort(), "CONNECT");
 
             Assert.False(response.IsGripperConnected);
             Assert.False(string.IsNullOrEmpty(response.ErrorMessage));
+        }
+
+        [Fact]
+        public void ClientSocketSend_NoReply_ClosesTheSocket()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<Socket> accepted = listener.AcceptSocketAsync();
+
+            using (IClientSocket socket = ContainerManager.Resolve<IClientSocket>())
+            {
+                Assert.ThrowsAny<SocketException>(() => socket.Send(Address, Port(listener), "CONNECT"));
+            }
+
+            using (Socket peer = accepted.Result)
+            {
+                byte[] buffer = new byte[64];
+                peer.ReceiveTimeout = 2000;
+                Assert.Equal("CONNECT", Encoding.ASCII.GetString(buffer, 0, peer.Receive(buffer)));
+                Assert.Equal(0, peer.Receive(buffer));
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public async Task LoadError_FailingWhileStreaming_LeavesTheStreamToEndWell()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            Task<Socket> accepted = device.AcceptSocketAsync();
+            Task<GripperResponseModel> start = _service.StartPlottingData(Address, Port(device), Engaged(1));
+
+            GripperResponseModel loaded;
+            using (Socket peer = await accepted)
+            {
+                peer.Receive(new byte[2048]);
+                loaded = await _service.LoadError(Address, ClosedPort(), LoadErrors);
+            }
+
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(5000, TestContext.Current.CancellationToken)));
+            GripperResponseModel started = await start;
+            device.Stop();
+            Assert.False(loaded.IsGripperConnected);
+            Assert.True(started.IsGripperConnected, started.ErrorMessage);
         }
 
         [Fact]
@@ -225,6 +280,18 @@ namespace AlsaLio.Gecko.Tests
         private static string Port(TcpListener listener)
         {
             return ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+        }
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on.
+        /// </summary>
+        private static string ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string closedPort = Port(listener);
+            listener.Stop();
+            return closedPort;
         }
 
         /// <summary>

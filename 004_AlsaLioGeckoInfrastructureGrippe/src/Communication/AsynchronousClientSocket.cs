@@ -3,11 +3,12 @@
  * socket, a streaming session that passes every received chunk to PlottingDataReceiveAction, and
  * an error-log download that gathers chunks into errorResponse. The streaming and log sessions
  * each keep their own socket and follow the same order of calls. Connect blocks on connectDone
- * until its timeout. Send starts an asynchronous write and the caller waits on sendDone. A receive
- * loop then re-arms BeginReceive from its own callback until the peer closes or, for logs, a
- * marker arrives, and receiveDone or errorReceiveDone releases the awaiting task. Callbacks report
- * failures through isConnectionSuccessful and connectionException, which the starting method
- * rethrows after its wait, and these fields, connectDone and sendDone are shared by both sessions.
+ * until its timeout. Send starts an asynchronous write and the caller waits on sendDone, or on
+ * errorSendDone for logs. A receive loop then re-arms BeginReceive from its own callback until the
+ * peer closes or, for logs, a marker arrives, and receiveDone or errorReceiveDone releases the
+ * awaiting task. The send and receive callbacks report failures through each session's own
+ * field, receiveException or errorReceiveException, which the starting method rethrows after its
+ * wait; only Connect's connectDone, isConnectionSuccessful and connectionException are shared.
  */
 using AlsaLio.Gecko.Infrastructure.NLog.Interfaces;
 using System;
@@ -39,8 +40,8 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
         private ManualResetEvent connectDone = new ManualResetEvent(false);
 
         /// <summary>
-        /// SendCallback sets this after EndSend; StartPlottingData and StartLoadingErrorLogs both
-        /// wait on it.
+        /// SendCallback sets this when the streaming socket's send ends, and StartPlottingData
+        /// waits on it; errorSendDone does the same for the log socket and StartLoadingErrorLogs.
         /// </summary>
         private ManualResetEvent sendDone = new ManualResetEvent(false);
         /// <summary>
@@ -64,11 +65,17 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
         private string errorResponse = string.Empty;
 
         /// <summary>
-        /// Written by ConnectCallback and by the receive callbacks on I/O threads, and read after
-        /// the matching event wait.
+        /// Written by ConnectCallback on an I/O thread, and read by Connect after its wait.
         /// </summary>
         private bool isConnectionSuccessful = false;
         private Exception connectionException = null;
+
+        /// <summary>
+        /// The failure of the streaming session's send or reads, and of the log session's; each
+        /// starting method clears its own before it sends and rethrows it after its wait.
+        /// </summary>
+        private Exception receiveException = null;
+        private Exception errorReceiveException = null;
 
         /// <summary>
         /// Runs on the I/O callback thread with each read decoded as ASCII, so chunk boundaries
@@ -156,9 +163,11 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                     // throws TimeoutException.
                     listener = Connect(listener, remoteEP, 1000);
 
-                    // The reset comes before any read starts, so the wait below can only be ended
-                    // by this session's callbacks.
+                    // The resets come before the send and the read start, so the waits below can
+                    // only be ended by this session's callbacks.
                     receiveDone.Reset();
+                    sendDone.Reset();
+                    receiveException = null;
                     Send(listener, requestString);
                     // This wait has no timeout.
                     sendDone.WaitOne();
@@ -171,17 +180,18 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                         receiveDone.WaitOne();
                     });
                     // The socket is shut down only if it is still open; after the device closes
-                    // the stream, IsConnected is already false.
+                    // the stream, IsConnected is already false, and it is closed either way.
                     if (IsConnected())
                     {
                         listener.Shutdown(SocketShutdown.Receive);
-                        listener.Close();
                     }
+                    listener.Close();
 
-                    // A failure caught in ReceiveCallback lands here once the stream ends.
-                    if (!this.isConnectionSuccessful && this.connectionException != null)
+                    // A failure caught in SendCallback or ReceiveCallback lands here once the
+                    // stream ends.
+                    if (this.receiveException != null)
                     {
-                        throw this.connectionException;
+                        throw this.receiveException;
                     }
                 }
                 catch (Exception exception)
@@ -189,6 +199,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                     // Exceptions from this block also reach the outer catch, so they are logged at
                     // both levels.
                     this._loggerService.Error(exception.Message);
+                    listener.Close();
                     throw;
                 }
             }
@@ -231,12 +242,14 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                     errorListener.ReceiveTimeout = 3000;
                     errorListener = Connect(errorListener, remoteEP, 1000);
 
-                    // The reset comes before the read starts, so an earlier download's signal
-                    // cannot end this wait.
+                    // The resets come before the send and the read start, so an earlier download's
+                    // signals cannot end these waits.
                     errorReceiveDone.Reset();
+                    errorSendDone.Reset();
+                    errorReceiveException = null;
                     Send(errorListener, requestString);
-                    // This is the same sendDone that the streaming session uses.
-                    sendDone.WaitOne();
+                    // The log socket has its own send event, apart from the streaming session's.
+                    errorSendDone.WaitOne();
 
                     await Task.Run(() =>
                     {
@@ -247,17 +260,18 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                     if (IsErrorConnected())
                     {
                         errorListener.Shutdown(SocketShutdown.Receive);
-                        errorListener.Close();
                     }
+                    errorListener.Close();
 
-                    if (!this.isConnectionSuccessful && this.connectionException != null)
+                    if (this.errorReceiveException != null)
                     {
-                        throw this.connectionException;
+                        throw this.errorReceiveException;
                     }
                 }
                 catch (Exception exception)
                 {
                     this._loggerService.Error(exception.Message);
+                    errorListener.Close();
                     throw;
                 }
             }
@@ -324,6 +338,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                 catch (Exception exception)
                 {
                     this._loggerService.Error(exception.Message);
+                    socket.Close();
                     throw;
                 }
             }
@@ -337,16 +352,27 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
         }
 
         /// <summary>
-        /// Disposes the events and then closes any sockets that are still open.
+        /// Closes any sockets that are still open, waits up to 3000 ms for the sessions they end to
+        /// signal, and then disposes the events.
         /// </summary>
         public void Dispose()
         {
+            bool isStreaming = IsConnected();
+            bool isLoading = IsErrorConnected();
+            Close();
+            ErrorClose();
+            if (isStreaming)
+            {
+                receiveDone.WaitOne(3000);
+            }
+            if (isLoading)
+            {
+                errorReceiveDone.WaitOne(3000);
+            }
             connectDone.Dispose();
             sendDone.Dispose();
             receiveDone.Dispose();
             errorReceiveDone.Dispose();
-            Close();
-            ErrorClose();
         }
 
         /// <summary>
@@ -474,10 +500,9 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
             catch (Exception exception)
             {
                 // A read that fails, including one on a socket closed by Close, ends the stream,
-                // and StartPlottingData rethrows the stored exception.
+                // and StartPlottingData rethrows the exception, stored before the wait ends.
+                this.receiveException = exception;
                 this.receiveDone.Set();
-                this.isConnectionSuccessful = false;
-                this.connectionException = exception;
             }
         }
 
@@ -517,13 +542,17 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
 
                         state.SBuilder.Clear();
 
-                        // Get the rest of the data.
-                        client.BeginReceive(state.Buffer, 0, StateObject.BufferSize, 0,
-                            new AsyncCallback(ReceiveErrorCallBack), state);
-                        // Markers are matched within a single chunk only.
+                        // Markers are matched within a single chunk only; after one no read is
+                        // left pending on the socket that StartLoadingErrorLogs then closes.
                         if (aggregatedResponse.Contains(GripperResponceLoadErrorDoneMessage) || aggregatedResponse.Contains(GripperResponseClearErrorMessage))
                         {
                             errorReceiveDone.Set();
+                        }
+                        else
+                        {
+                            // Get the rest of the data.
+                            client.BeginReceive(state.Buffer, 0, StateObject.BufferSize, 0,
+                                new AsyncCallback(ReceiveErrorCallBack), state);
                         }
                     }
                     else
@@ -547,15 +576,14 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
             {
                 // Same handling as in ReceiveCallback; StartLoadingErrorLogs rethrows the stored
                 // exception.
+                this.errorReceiveException = exception;
                 this.errorReceiveDone.Set();
-                this.isConnectionSuccessful = false;
-                this.connectionException = exception;
             }
         }
 
         /// <summary>
         /// Encodes the data as ASCII and starts the write; SendCallback signals completion through
-        /// sendDone, and any exception from BeginSend goes to the caller.
+        /// sendDone or errorSendDone, and any exception from BeginSend goes to the caller.
         /// </summary>
         private void Send(Socket client, String data)
         {
@@ -568,26 +596,26 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
         }
 
         /// <summary>
-        /// EndSend completes the write on an I/O thread before sendDone is set.
+        /// EndSend completes the write on an I/O thread before the socket's session is signaled; a
+        /// failed write is stored for that session, which rethrows it once its read ends.
         /// </summary>
         private void SendCallback(IAsyncResult ar)
         {
+            // Retrieve the socket from the state object.
+            Socket client = (Socket)ar.AsyncState;
             try
             {
-                // Retrieve the socket from the state object.
-                Socket client = (Socket)ar.AsyncState;
-
                 // Complete sending the data to the remote device.
                 int bytesSent = client.EndSend(ar);
-
-                // Signal that all bytes have been sent.
-                sendDone.Set();
             }
             catch (Exception exception)
             {
                 Console.WriteLine(exception.ToString());
-                throw;
+                if (client == errorListener) { errorReceiveException = exception; } else { receiveException = exception; }
             }
+
+            // Signal that the send has ended.
+            (client == errorListener ? errorSendDone : sendDone).Set();
         }
 
         /// <summary>

@@ -74,6 +74,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
                 {
                     Console.WriteLine("Unexpected exception : {0}", e.ToString());
                     this._loggerService.Error(e.Message);
+                    socket.Close();
                     throw;
                 }
             }

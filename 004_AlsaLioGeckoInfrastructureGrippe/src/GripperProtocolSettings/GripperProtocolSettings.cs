@@ -17,7 +17,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.GripperProtocolSettings
 
         private static GripperProtocolSettings _instance;
 
-        private readonly ILoggerService _loggerService;
+        private readonly ILoggerService _loggerService = new NLog.LoggerService();
 
         private readonly string _mainDirectory = AppDomain.CurrentDomain.BaseDirectory;
 

@@ -194,7 +194,7 @@ namespace AlsaLio.Gecko.Tests
         }
 
         [Fact]
-        public void ClientSocketSend_NoReply_ClosesTheSocket()
+        public async Task ClientSocketSend_NoReply_ClosesTheSocket()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -205,7 +205,7 @@ namespace AlsaLio.Gecko.Tests
                 Assert.ThrowsAny<SocketException>(() => socket.Send(Address, Port(listener), "CONNECT"));
             }
 
-            using (Socket peer = accepted.Result)
+            using (Socket peer = await accepted)
             {
                 byte[] buffer = new byte[64];
                 peer.ReceiveTimeout = 2000;

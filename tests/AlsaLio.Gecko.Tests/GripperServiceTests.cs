@@ -163,7 +163,7 @@ namespace AlsaLio.Gecko.Tests
             IAsyncClient client = ContainerManager.Resolve<IAsyncClient>();
             client.PlottingDataReceiveAction = chunks.Add;
             Task<bool> start = client.StartPlottingData(Address, _port, $"$IN,{Fields},{Crc8.Compute(Fields.Replace(",", string.Empty))},#");
-            Assert.True(chunks.TryTake(out string chunk, 5000));
+            Assert.True(chunks.TryTake(out string chunk, 5000, TestContext.Current.CancellationToken));
 
             client.Dispose();
 

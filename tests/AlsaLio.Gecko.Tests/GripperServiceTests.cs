@@ -162,7 +162,7 @@ namespace AlsaLio.Gecko.Tests
             var chunks = new BlockingCollection<string>();
             IAsyncClient client = ContainerManager.Resolve<IAsyncClient>();
             client.PlottingDataReceiveAction = chunks.Add;
-            Task<bool> start = client.StartPlottingData(Address, _port, $"$IN,{Fields},{Crc8.Compute(Fields.Replace(",", string.Empty))},#");
+            Task<bool> start = client.StartPlottingData(Address, _port, InLine(Fields));
             Assert.True(chunks.TryTake(out string chunk, 5000, TestContext.Current.CancellationToken));
 
             client.Dispose();
@@ -246,7 +246,7 @@ namespace AlsaLio.Gecko.Tests
 
             GripperResponseModel response = await _service.SendCommandAsync(Address, Port(listener), Engaged());
 
-            Assert.Equal($"$IN,{Fields},{Crc8.Compute(Fields.Replace(",", string.Empty))},#", await request);
+            Assert.Equal(InLine(Fields), await request);
             Assert.Equal("$OUT,1,2,#", response.ResponseMessage);
             Assert.Null(response.GeckoGripperResponseModel);
             Assert.False(response.IsGripperConnected);
@@ -280,6 +280,14 @@ namespace AlsaLio.Gecko.Tests
         private static string Port(TcpListener listener)
         {
             return ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+        }
+
+        /// <summary>
+        /// The $IN line that carries these fields and their CRC-8.
+        /// </summary>
+        private static string InLine(string fields)
+        {
+            return $"$IN,{fields},{Crc8.Compute(fields.Replace(",", string.Empty))},#";
         }
 
         /// <summary>

@@ -65,8 +65,8 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
                 // The client's Send runs to completion on the calling thread before
                 // Task.FromResult wraps its string. A reply whose field count differs from the XML
                 // comes back with only ResponseMessage set.
-                string queit = GetRequestString(requestModel);
-                string result = await Task.FromResult(_asyncClient.Send(aIpAddress, port, queit, globalTimeOutMilliseconds));
+                string requestString = GetRequestString(requestModel);
+                string result = await Task.FromResult(_asyncClient.Send(aIpAddress, port, requestString, globalTimeOutMilliseconds));
                 returnModel = GetResponseModel(result);
             }
             catch (Exception ex)
@@ -135,8 +135,8 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
             GripperResponseModel returnModel = new GripperResponseModel();
             try
             {
-                string queit = GetRequestString(requestModel);
-                returnModel.IsGripperConnected = await _asyncClient.StartPlottingData(aIpAddress, port, queit).ConfigureAwait(false);
+                string requestString = GetRequestString(requestModel);
+                returnModel.IsGripperConnected = await _asyncClient.StartPlottingData(aIpAddress, port, requestString).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -152,8 +152,8 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
             GripperResponseModel returnModel = new GripperResponseModel();
             try
             {
-                string queit = GetRequestString(requestModel);
-                returnModel.ResponseMessage = await _asyncClient.StopPlottingData(aIpAddress, port, queit);
+                string requestString = GetRequestString(requestModel);
+                returnModel.ResponseMessage = await _asyncClient.StopPlottingData(aIpAddress, port, requestString);
                 returnModel.IsGripperConnected = true;
             }
             catch (Exception ex)

@@ -214,9 +214,9 @@ namespace AlsaLio.Gecko.Domain.Services
         /// Only re-raises the manager's event through OnPlottingDataReceived, so subscribers see
         /// this service as the sender and not the manager.
         /// </summary>
-        private void GripperManager_PlottingDataReceived(object sender, GripperResponseModel responceModel)
+        private void GripperManager_PlottingDataReceived(object sender, GripperResponseModel responseModel)
         {
-            OnPlottingDataReceived(responceModel);
+            OnPlottingDataReceived(responseModel);
         }
 
         private void StopEventListener()

@@ -24,9 +24,9 @@ namespace AlsaLio.Gecko.Infrastructure.FileSystem
     {
         private readonly ILoggerService _loggerService;
 
-        public GripperGeckoFileManager(ILoggerService loggerServise)
+        public GripperGeckoFileManager(ILoggerService loggerService)
         {
-            _loggerService = loggerServise;
+            _loggerService = loggerService;
         }
 
         public bool SaveGripperGeckoSettings(GripperSettingsModel settings, string filePath)

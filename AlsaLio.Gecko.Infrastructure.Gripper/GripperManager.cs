@@ -398,7 +398,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
         /// null property value adds the XML DefaultValue, and the joined text is hashed to two hex
         /// digits.
         /// </summary>
-        private string GetChecksumFromResponce(GeckoGripperProtocol responceModel)
+        private string GetChecksumFromResponse(GeckoGripperProtocol responseModel)
         {
             string checksumString = string.Empty;
             try
@@ -407,12 +407,12 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
                     ?.Where(l => l.Name != HeaderParamName && l.Name != ChecksumParamName && l.Name != FooterParamName)
                     .OrderBy(l => l.Index);
 
-                IList<PropertyInfo> propertyInfos = new List<PropertyInfo>(responceModel.GetType().GetProperties());
+                IList<PropertyInfo> propertyInfos = new List<PropertyInfo>(responseModel.GetType().GetProperties());
 
                 foreach (var parameter in orderedProperties)
                 {
                     PropertyInfo propertyInfo = propertyInfos.FirstOrDefault(l => l.Name == parameter.Name);
-                    object value = propertyInfo?.GetValue(responceModel, null);
+                    object value = propertyInfo?.GetValue(responseModel, null);
                     if (propertyInfo != null)
                     {
                         checksumString += value != null ? value : parameter.DefaultValue;
@@ -485,11 +485,11 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper
         /// fields, so this catch mainly keeps exceptions thrown by event subscribers from reaching
         /// the client.
         /// </summary>
-        private void PlottingDataReceive(string responce)
+        private void PlottingDataReceive(string response)
         {
             try
             {
-                OnPlottingDataReceived(GetResponseModel(responce));
+                OnPlottingDataReceived(GetResponseModel(response));
             }
             catch (Exception ex)
             {

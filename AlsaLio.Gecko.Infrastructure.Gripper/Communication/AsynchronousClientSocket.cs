@@ -606,7 +606,7 @@ namespace AlsaLio.Gecko.Infrastructure.Gripper.Communication
             try
             {
                 // Complete sending the data to the remote device.
-                int bytesSent = client.EndSend(ar);
+                client.EndSend(ar);
             }
             catch (Exception exception)
             {
